@@ -30,6 +30,7 @@ namespace HttpDownload {
         private int bufferSizeMaxValue = 1024 * 1024 * 64;          //动态Buffer允许的最大值 64M = 1024 X 1024 X 64
         private int bufferSizeMinValue = 1024 * 1024;               //动态Buffer允许的最小值 1M = 1024 X 1024
         private int bufferFinalLength = 0;                          //缓冲区长度
+        private HttpWebRequest request = null;
 
         public string FileName {
             get {
@@ -119,20 +120,22 @@ namespace HttpDownload {
         /// </summary>
         public async Task<long> Download(Uri address, String fileName) {
             long result = 0;
-            IsWorking = true;
 
             if (address == null) {
                 throw new ArgumentNullException("address", "address参数不能为空");
             }
 
             if (!address.IsAbsoluteUri) {
-                throw new ArgumentException("address", "Uri 必须是绝对URI");
+                throw new ArgumentException("Uri 必须是绝对URI", "address");
             }
 
             if (string.IsNullOrEmpty(fileName) || string.IsNullOrWhiteSpace(fileName)) {
                 throw new ArgumentNullException("fileName", "FileName 参数不能为空或空白字符");
             }
 
+            IsWorking = true;
+            HttpUri = address;
+            FileName = fileName;
             try {
                 DownloadStartEvent(this, new EventArgs());
                 result = await DownloadFileAsync(address, fileName);
@@ -159,7 +162,7 @@ namespace HttpDownload {
             try {
                 // An address that is not HTTP, such as a file URI, yields no HttpWebRequest; then
                 // no file is created and 0 is returned.
-                HttpWebRequest req = WebRequest.Create(address) as HttpWebRequest;
+                HttpWebRequest req = this.request = WebRequest.Create(address) as HttpWebRequest;
                 if (req != null) {
                     using (WebResponse response = await req.GetResponseAsync()) {
                         using (Stream stream = response.GetResponseStream()) {
@@ -174,12 +177,14 @@ namespace HttpDownload {
 
                                     // The buffer grows only when a read filled it completely, by
                                     // 128 KB each time, so 1 MB becomes 1,179,648 bytes. From 1
-                                    // MB, 504 steps reach exactly 64 MB, where growth stops, and
-                                    // it never shrinks.
+                                    // MB, 504 steps reach exactly 64 MB, where growth stops. A
+                                    // shorter read shrinks it by 64 KB, down to 1 MB.
                                     if (!(buffer.Length > readCount)) {
                                         if (buffer.Length < this.BufferSizeMaxValue) {
                                             buffer = new byte[buffer.Length + this.IncreaseStepSize];
                                         }
+                                    } else if (buffer.Length > this.BufferSizeMinValue) {
+                                        buffer = new byte[buffer.Length - this.DecreaseStepSize];
                                     }
 
                                     // One args object is reused for every event. ContentLength
@@ -189,6 +194,7 @@ namespace HttpDownload {
                                     args.BufferSize = buffer.Length;
                                     DownloadProgressChanged(this, args);
                                 }
+                                this.BufferFinalLength = buffer.Length;
                             }
                         }
                     }
@@ -211,7 +217,7 @@ namespace HttpDownload {
 
         public void Dispose() {
             if (this.IsDownloading) {
-
+                this.request.Abort();
             }
         }
 
