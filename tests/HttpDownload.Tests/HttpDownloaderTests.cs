@@ -94,6 +94,7 @@ namespace HttpDownload.Tests {
                 while (this.reads.Count == 0 && !download.IsCompleted) {
                     await Task.Delay(10);
                 }
+                Assert.False(download.IsCompleted);
                 this.downloader.Dispose();
 
                 await Assert.ThrowsAnyAsync<Exception>(() => download);
