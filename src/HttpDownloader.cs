@@ -137,7 +137,7 @@ namespace HttpDownload {
             HttpUri = address;
             FileName = fileName;
             try {
-                DownloadStartEvent(this, new EventArgs());
+                DownloadStartEvent?.Invoke(this, new EventArgs());
                 result = await DownloadFileAsync(address, fileName);
             } catch (Exception ex) {
                 throw ex;
@@ -145,7 +145,7 @@ namespace HttpDownload {
                 // Runs after success and failure alike, so DownloadCompleted follows every started
                 // download and sees IsWorking and IsDownloading already false.
                 ResetState();
-                DownloadCompleted(this, new EventArgs());
+                DownloadCompleted?.Invoke(this, new EventArgs());
             }
 
             return result;
@@ -192,7 +192,7 @@ namespace HttpDownload {
                                     // is this.ContentLength.
                                     args.ContentLength = readCount;
                                     args.BufferSize = buffer.Length;
-                                    DownloadProgressChanged(this, args);
+                                    DownloadProgressChanged?.Invoke(this, args);
                                 }
                                 this.BufferFinalLength = buffer.Length;
                             }

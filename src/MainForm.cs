@@ -36,7 +36,7 @@ namespace HttpDownload {
         }
 
         private void Downloader_DownloadCompleted(object sender, EventArgs e) {
-            // HttpDownloader raises this event unchecked; the status is set where Download returns or throws.
+            // The status is set where Download returns or throws.
         }
     }
 }

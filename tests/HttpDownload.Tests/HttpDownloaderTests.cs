@@ -57,6 +57,17 @@ namespace HttpDownload.Tests {
             File.Delete(path);
         }
 
+        [Fact]
+        public async Task DownloadWorksWithNoHandlers() {
+            byte[] body = TestServer.Body(2 * 1024 * 1024);
+            string path = TempPath();
+            using (TestServer server = TestServer.Serving(body)) {
+                Assert.Equal(body.Length, await new HttpDownloader().Download(new Uri(server.Address + "file"), path));
+            }
+            Assert.Equal(body, File.ReadAllBytes(path));
+            File.Delete(path);
+        }
+
         [Theory]
         [InlineData(null, "f", "address")]
         [InlineData("relative/file", "f", "address")]
