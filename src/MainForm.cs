@@ -9,7 +9,6 @@ namespace HttpDownload {
             InitializeComponent();
             this.downloader.DownloadStartEvent += this.Downloader_DownloadStart;
             this.downloader.DownloadProgressChanged += this.Downloader_DownloadProgressChanged;
-            this.downloader.DownloadCompleted += this.Downloader_DownloadCompleted;
         }
 
         private async void downloadButton_Click(object sender, EventArgs e) {
@@ -33,10 +32,6 @@ namespace HttpDownload {
 
         private void Downloader_DownloadProgressChanged(object sender, DownloadEventArgs e) {
             this.statusLabel.Text = String.Format("Downloading: {0} bytes, buffer {1} bytes", this.downloader.ContentLength, e.BufferSize);
-        }
-
-        private void Downloader_DownloadCompleted(object sender, EventArgs e) {
-            // The status is set where Download returns or throws.
         }
     }
 }
