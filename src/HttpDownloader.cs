@@ -24,7 +24,7 @@ namespace HttpDownload {
         private bool isDownloading = false;
         private bool isWork = false;
 
-        private int dynamicIncreaseStepSize = 131072;               //动态增量Buffer 128 X 1024
+        private int dynamicIncreaseStepSize = 1024 * 128;           //动态增量Buffer 128 X 1024
         private int dynamicDecreaseStepSize = 1024 * 64;            //动态减量Buffer 64 X 1024
         private int defaultBufferSize = 1024 * 1024;                //默认Buffer大小 1M = 1024 X 1024
         private int bufferSizeMaxValue = 1024 * 1024 * 64;          //动态Buffer允许的最大值 64M = 1024 X 1024 X 64
