@@ -171,7 +171,7 @@ namespace HttpDownload {
                             using (FileStream saveFile = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None)) {
                                 // An empty body ends the loop at once, leaving an empty file and a
                                 // result of 0.
-                                while ((readCount = (await stream.ReadAsync(buffer, 0, buffer.Length))) > 0) {
+                                while ((readCount = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0) {
                                     saveFile.Write(buffer, 0, readCount);
                                     ContentLength += readCount;
 
@@ -179,7 +179,7 @@ namespace HttpDownload {
                                     // 128 KB each time, so 1 MB becomes 1,179,648 bytes. From 1
                                     // MB, 504 steps reach exactly 64 MB, where growth stops. A
                                     // shorter read shrinks it by 64 KB, down to 1 MB.
-                                    if (!(buffer.Length > readCount)) {
+                                    if (buffer.Length <= readCount) {
                                         if (buffer.Length < this.BufferSizeMaxValue) {
                                             buffer = new byte[buffer.Length + this.IncreaseStepSize];
                                         }
